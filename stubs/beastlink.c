@@ -180,34 +180,35 @@ int BlWriteRegister(int handle, unsigned int reg, unsigned int value) {
   return OK();
 }
 
-/* The range a block transfer touches: one address with FLAG_CONST_ADDR, else size bytes. */
-static int in_memory(unsigned int addr, int size, int flags) {
-  uint64_t end = (flags & FLAG_CONST_ADDR) ? (uint64_t)addr + (size > 0) : (uint64_t)addr + size;
-  return size >= 0 && end <= MEMORY_SIZE;
+/* Copies size bytes between buffer and the board's memory from addr on, or with FLAG_CONST_ADDR all
+ * of them to or from addr itself; a range past the end of the memory fails. */
+static int transfer(const char *call, board *b, unsigned int addr, unsigned char *buffer, int size,
+                    int flags, int write) {
+  int const_addr = flags & FLAG_CONST_ADDR;
+  uint64_t end = (uint64_t)addr + (const_addr ? size > 0 : size);
+  if (size < 0 || end > MEMORY_SIZE) {
+    return fail(call, "%s: %d bytes at 0x%X pass the end of the %d byte memory", call, size, addr,
+                MEMORY_SIZE);
+  }
+  for (int i = 0; i < size; i++) {
+    unsigned char *cell = &b->memory[const_addr ? addr : addr + i];
+    if (write) {
+      *cell = buffer[i];
+    } else {
+      buffer[i] = *cell;
+    }
+  }
+  return finish(call, 0);
 }
 
 int BlReadBlock(int handle, unsigned int addr, unsigned char *buffer, int size, int flags) {
   BOARD(handle);
-  if (!in_memory(addr, size, flags)) {
-    return FAIL("BlReadBlock: %d bytes at 0x%X pass the end of the %d byte memory", size, addr,
-                MEMORY_SIZE);
-  }
-  for (int i = 0; i < size; i++) {
-    buffer[i] = b->memory[(flags & FLAG_CONST_ADDR) ? addr : addr + i];
-  }
-  return OK();
+  return transfer(__func__, b, addr, buffer, size, flags, 0);
 }
 
 int BlWriteBlock(int handle, unsigned int addr, unsigned char *buffer, int size, int flags) {
   BOARD(handle);
-  if (!in_memory(addr, size, flags)) {
-    return FAIL("BlWriteBlock: %d bytes at 0x%X pass the end of the %d byte memory", size, addr,
-                MEMORY_SIZE);
-  }
-  for (int i = 0; i < size; i++) {
-    b->memory[(flags & FLAG_CONST_ADDR) ? addr : addr + i] = buffer[i];
-  }
-  return OK();
+  return transfer(__func__, b, addr, buffer, size, flags, 1);
 }
 
 int BlResetFpga(int handle) {
