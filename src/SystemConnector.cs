@@ -477,27 +477,27 @@ namespace BeastLink {
 		/// The transfer length is always the whole buffer. An empty array sends size 0, and a null
 		/// buffer throws on Length before any native call.
 		/// </summary>
-		internal static void BlReadBlock(int handle, uint reg, byte[] buffer, int flags)
+		internal static void BlReadBlock(int handle, uint addr, byte[] buffer, int flags)
 		{
 			if(IsNoArch)
-				CheckError(BlReadBlockNA(handle, reg, buffer, buffer.Length, flags));
+				CheckError(BlReadBlockNA(handle, addr, buffer, buffer.Length, flags));
 			else if (Is64)
-				CheckError(BlReadBlock64(handle, reg, buffer, buffer.Length, flags));
+				CheckError(BlReadBlock64(handle, addr, buffer, buffer.Length, flags));
 			else
-				CheckError(BlReadBlock86(handle, reg, buffer, buffer.Length, flags));
+				CheckError(BlReadBlock86(handle, addr, buffer, buffer.Length, flags));
 		}
 
 		/// <summary>
 		/// As with reads, the whole buffer is written and its Length is the size sent.
 		/// </summary>
-		internal static void BlWriteBlock(int handle, uint reg, byte[] buffer, int flags)
+		internal static void BlWriteBlock(int handle, uint addr, byte[] buffer, int flags)
 		{
 			if(IsNoArch)
-				CheckError(BlWriteBlockNA(handle, reg, buffer, buffer.Length, flags));
+				CheckError(BlWriteBlockNA(handle, addr, buffer, buffer.Length, flags));
 			else if (Is64)
-				CheckError(BlWriteBlock64(handle, reg, buffer, buffer.Length, flags));
+				CheckError(BlWriteBlock64(handle, addr, buffer, buffer.Length, flags));
 			else
-				CheckError(BlWriteBlock86(handle, reg, buffer, buffer.Length, flags));
+				CheckError(BlWriteBlock86(handle, addr, buffer, buffer.Length, flags));
 		}
 
 		internal static void BlResetFpga(int handle)
