@@ -36,15 +36,15 @@ namespace BeastLink {
 		/// </summary>
 		[DllImport(DLLx86, EntryPoint = "BlGetLastErrorText",
 		           CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-		static extern void BlGetLastErrorText86(int id, StringBuilder name);
+		static extern void BlGetLastErrorText86(int errorCode, StringBuilder text);
 
 		[DllImport(DLLx64, EntryPoint = "BlGetLastErrorText",
 		           CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-		static extern void BlGetLastErrorText64(int id, StringBuilder name);
+		static extern void BlGetLastErrorText64(int errorCode, StringBuilder text);
 
 		[DllImport(DLLNoA, EntryPoint = "BlGetLastErrorText",
 		           CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-		static extern void BlGetLastErrorTextNA(int id, StringBuilder name);
+		static extern void BlGetLastErrorTextNA(int errorCode, StringBuilder text);
 
 		[DllImport(DLLx86, EntryPoint = "BlGetVersion",
 		           CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
@@ -345,16 +345,16 @@ namespace BeastLink {
 			{
 				// The capacity is the size of the buffer handed to the native side, so the error
 				// text must fit within BL_IF_BUFFER_SIZE characters.
-				StringBuilder name = new StringBuilder(BL_IF_BUFFER_SIZE);
+				StringBuilder text = new StringBuilder(BL_IF_BUFFER_SIZE);
 				// The error text is fetched from the same library variant that produced the code,
 				// using the same platform order as the wrappers.
 				if (IsNoArch)
-					BlGetLastErrorTextNA(errorCode, name);
+					BlGetLastErrorTextNA(errorCode, text);
 				else if (Is64)
-					BlGetLastErrorText64(errorCode, name);
+					BlGetLastErrorText64(errorCode, text);
 				else
-					BlGetLastErrorText86(errorCode, name);
-				throw new IOException(name.ToString());
+					BlGetLastErrorText86(errorCode, text);
+				throw new IOException(text.ToString());
 			}
 		}
 		#endregion
@@ -553,16 +553,16 @@ namespace BeastLink {
 		/// </summary>
 		internal static void BlSetUserId(int handle, string userId)
 		{
-			StringBuilder name = new StringBuilder(BL_IF_BUFFER_SIZE);
+			StringBuilder buffer = new StringBuilder(BL_IF_BUFFER_SIZE);
 			// Appending a null string leaves the builder empty, so a null id is sent as an empty
 			// string.
-			name.Append(userId);
+			buffer.Append(userId);
 			if(IsNoArch)
-				CheckError(BlSetUserIdNA(handle, name));
+				CheckError(BlSetUserIdNA(handle, buffer));
 			else if (Is64)
-				CheckError(BlSetUserId64(handle, name));
+				CheckError(BlSetUserId64(handle, buffer));
 			else
-				CheckError(BlSetUserId86(handle, name));
+				CheckError(BlSetUserId86(handle, buffer));
 		}
 
 		/// <summary>
@@ -571,14 +571,14 @@ namespace BeastLink {
 		/// </summary>
 		internal static string BlGetUserId(int handle)
 		{
-			StringBuilder name = new StringBuilder(BL_IF_BUFFER_SIZE);
+			StringBuilder buffer = new StringBuilder(BL_IF_BUFFER_SIZE);
 			if(IsNoArch)
-				CheckError(BlGetUserIdNA(handle, name));
+				CheckError(BlGetUserIdNA(handle, buffer));
 			else if (Is64)
-				CheckError(BlGetUserId64(handle, name));
+				CheckError(BlGetUserId64(handle, buffer));
 			else
-				CheckError(BlGetUserId86(handle, name));
-			return name.ToString();
+				CheckError(BlGetUserId86(handle, buffer));
+			return buffer.ToString();
 		}
 
 		/// <summary>
@@ -587,14 +587,14 @@ namespace BeastLink {
 		/// </summary>
 		internal static string BlGetSerialNumber(int handle)
 		{
-			StringBuilder name = new StringBuilder(BL_IF_BUFFER_SIZE);
+			StringBuilder buffer = new StringBuilder(BL_IF_BUFFER_SIZE);
 			if(IsNoArch)
-				CheckError(BlGetSerialNumberNA(handle, name));
+				CheckError(BlGetSerialNumberNA(handle, buffer));
 			else if (Is64)
-				CheckError(BlGetSerialNumber64(handle, name));
+				CheckError(BlGetSerialNumber64(handle, buffer));
 			else
-				CheckError(BlGetSerialNumber86(handle, name));
-			return name.ToString();
+				CheckError(BlGetSerialNumber86(handle, buffer));
+			return buffer.ToString();
 		}
 
 		/// <summary>
@@ -616,14 +616,14 @@ namespace BeastLink {
 		/// </summary>
 		internal static string BlGetDerivateInfo(int handle)
 		{
-			StringBuilder name = new StringBuilder(BL_IF_BUFFER_SIZE);
+			StringBuilder buffer = new StringBuilder(BL_IF_BUFFER_SIZE);
 			if(IsNoArch)
-				CheckError(BlGetDerivateInfoNA(handle, name));
+				CheckError(BlGetDerivateInfoNA(handle, buffer));
 			else if (Is64)
-				CheckError(BlGetDerivateInfo64(handle, name));
+				CheckError(BlGetDerivateInfo64(handle, buffer));
 			else
-				CheckError(BlGetDerivateInfo86(handle, name));
-			return name.ToString();
+				CheckError(BlGetDerivateInfo86(handle, buffer));
+			return buffer.ToString();
 		}
 
 		/// <summary>
