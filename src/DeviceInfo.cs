@@ -67,9 +67,9 @@ namespace BeastLink {
         try {
           int major = 0;
           int minor = 0;
-          int sub = 0;
-          SystemConnector.BlGetFirmwareVersion(_handle, ref major, ref minor, ref sub);
-          return new Version(major, minor, sub);
+          int fix = 0;
+          SystemConnector.BlGetFirmwareVersion(_handle, ref major, ref minor, ref fix);
+          return new Version(major, minor, fix);
         } catch (IOException) {
           return new Version(0, 0, 0);
         }

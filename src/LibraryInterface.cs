@@ -9,9 +9,9 @@ namespace BeastLink {
       get {
         int major = 0;
         int minor = 0;
-        int sub = 0;
-        SystemConnector.BlGetVersion(ref major, ref minor, ref sub);
-        return new Version(major, minor, sub);
+        int fix = 0;
+        SystemConnector.BlGetVersion(ref major, ref minor, ref fix);
+        return new Version(major, minor, fix);
       }
     }
 
