@@ -22,7 +22,7 @@ namespace BeastLink {
     /// Pass in flags to block transfers; the name suggests the address is held constant rather than
     /// advanced.
     /// </summary>
-    public static readonly int FlagConstAddr = 0x1;
+    public static readonly int FlagConstAddr = SystemConnector.BL_FLAG_CONST_ADDR;
 
     public void Close() {
       SystemConnector.BlClose(_handle);

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace BeastLink {
   public sealed class DeviceInfo {
-    internal int _handle = -1;
+    internal int _handle = SystemConnector.BL_INVALID_DEVICE;
 
     /// <summary>
     /// Created unopened; the -1 handle makes every getter return its fallback until a Device binds
@@ -26,7 +26,7 @@ namespace BeastLink {
     /// </summary>
     public string UserId {
       get {
-        if (_handle == -1) {
+        if (_handle == SystemConnector.BL_INVALID_DEVICE) {
           return "";
         }
         try {
@@ -36,7 +36,7 @@ namespace BeastLink {
         }
       }
       set {
-        if (_handle == -1) {
+        if (_handle == SystemConnector.BL_INVALID_DEVICE) {
           throw new IOException("Device not opened.");
         }
         SystemConnector.BlSetUserId(_handle, value);
@@ -45,7 +45,7 @@ namespace BeastLink {
 
     public string SerialNumber {
       get {
-        if (_handle == -1) {
+        if (_handle == SystemConnector.BL_INVALID_DEVICE) {
           return "";
         }
         try {
@@ -61,7 +61,7 @@ namespace BeastLink {
     /// </summary>
     public Version FirmwareVersion {
       get {
-        if (_handle == -1) {
+        if (_handle == SystemConnector.BL_INVALID_DEVICE) {
           return new Version(0, 0, 0);
         }
         try {
@@ -78,7 +78,7 @@ namespace BeastLink {
 
     public string DerivateInfo {
       get {
-        if (_handle == -1) {
+        if (_handle == SystemConnector.BL_INVALID_DEVICE) {
           return "";
         }
         try {
@@ -94,7 +94,7 @@ namespace BeastLink {
     /// </summary>
     public uint DerivateId {
       get {
-        if (_handle == -1) {
+        if (_handle == SystemConnector.BL_INVALID_DEVICE) {
           return 0xFFFFFFFF;
         }
         try {
