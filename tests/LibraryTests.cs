@@ -7,14 +7,14 @@ using Xunit;
 
 namespace BeastLink.Tests {
   /// <summary>
-  /// One test a job of ../shared/jobs.md, through the public classes against stubs/beastlink.c.
+  /// One test for each thing the library does, through its public classes against stubs/beastlink.c.
   /// Each test starts the library; Cleanup afterwards closes whatever it left open.
   /// </summary>
-  public sealed class JobTests : IDisposable {
+  public sealed class LibraryTests : IDisposable {
     const int Vid = 0x1234;
     const int Pid = 0x0001;
 
-    public JobTests() {
+    public LibraryTests() {
       LibraryInterface.Init();
     }
 
